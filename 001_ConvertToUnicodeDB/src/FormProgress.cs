@@ -28,6 +28,8 @@ namespace ConvertToUnicodeDB
         }
         private void buttonCancel_Click(object sender, EventArgs e)
         {            
+            if (dbConvertor != null)
+                dbConvertor.canceled = true;
         }
 
         private void buttonFinish_Click(object sender, EventArgs e)

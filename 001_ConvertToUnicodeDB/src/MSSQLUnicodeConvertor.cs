@@ -237,8 +237,7 @@ namespace ConvertToUnicodeDB
                 // canceled is judged only from i.
                 canceled = false;
                 // If every table is processed, i equals Count, so only a break counts as a cancel.
-                // A cancel on the last table (i = Count-1) is reported as success.
-                if (i < tableDict.Count - 1)
+                if (i < tableDict.Count)
                 {
                     availableMsg.AppendFormat("{0}Conversion has been canceled",Environment.NewLine);
                 }
