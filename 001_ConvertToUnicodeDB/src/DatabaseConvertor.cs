@@ -27,10 +27,19 @@ namespace ConvertToUnicodeDB
         /// Messages not yet handed to the message event's handler
         /// </summary>
         public StringBuilder availableMsg = new StringBuilder();
+        /// <summary>
+        /// Progress: current step and number of steps
+        /// </summary>
         public int curNum = 0;
         public int maxNum = 0;
 
+        /// <summary>
+        /// Raised when the progress changes
+        /// </summary>
         public event ProgressBarEvent BarEvent;
+        /// <summary>
+        /// Raised when messages are available
+        /// </summary>
         public event ProgressMessageEvent MessageEvent;
 
         /// <summary>

@@ -87,7 +87,7 @@ namespace ConvertToUnicodeDB
             this.AcceptButton = this.buttonFinish;
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(507, 322);
+            this.ClientSize = new System.Drawing.Size(507, 371);
             this.ControlBox = false;
             this.Controls.Add(this.buttonSaveLog);
             this.Controls.Add(this.buttonFinish);

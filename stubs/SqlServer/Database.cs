@@ -240,14 +240,6 @@ namespace SqlServerStandIn
             Token t = Peek;
             if (Accept("NULL"))
                 return null;
-            if (t != null && Accept("("))
-            {
-                string inner = Literal();
-                Expect(")");
-                return inner;
-            }
-            if (t != null && Accept("-"))
-                return "-" + Literal();
             if (t == null || (t.Kind != 's' && t.Kind != 'n' && t.Kind != 'v'))
                 throw Syntax();
             pos++;
@@ -487,7 +479,6 @@ namespace SqlServerStandIn
                 return false;
             Expect("PRIMARY");
             Expect("KEY");
-            Accept("CLUSTERED");
             List<string> columns = NameList();
             foreach (string column in columns)
                 table.Columns[table.Col(column)].Nullable = false;
@@ -521,8 +512,6 @@ namespace SqlServerStandIn
         void CreateIndex()
         {
             bool unique = Accept("UNIQUE");
-            if (!Accept("CLUSTERED"))
-                Accept("NONCLUSTERED");
             Expect("INDEX");
             string name = Name();
             Expect("ON");
@@ -530,8 +519,6 @@ namespace SqlServerStandIn
             List<string> columns = NameList();
             foreach (string column in columns)
                 t.Col(column);
-            if (t.Indexes.Any(i => string.Equals(i.Name, name, StringComparison.OrdinalIgnoreCase)))
-                throw new SqlError(1913, "The operation failed because an index or statistics with name '{0}' already exists on table '{1}'.", name, t.Name);
             Save(t.Name);
             t.Indexes.Add(new Index { Name = name, Columns = columns, Unique = unique });
         }

@@ -174,25 +174,18 @@ namespace SqlServerStandIn
                 string value = null;
                 if (type == 0x26)
                 {
+                    // INTN: max length, length, value
                     r.ReadByte();
-                    int length = r.ReadByte();
-                    value = length == 0 ? null : length == 1 ? r.ReadByte().ToString() : length == 2 ? r.ReadInt16().ToString() : length == 4 ? r.ReadInt32().ToString() : r.ReadInt64().ToString();
+                    value = r.ReadByte() == 0 ? null : r.ReadInt32().ToString();
                 }
                 else
                 {
-                    bool wide = type == 0x63 || type == 0xe7 || type == 0xef;
-                    bool large = type == 0x63 || type == 0x23;
-                    if (large)
-                        r.ReadUInt32();
-                    else
-                        r.ReadUInt16();
-                    r.ReadBytes(5);
+                    // NTEXT (0x63): 4-byte max length and length; NVARCHAR (0xe7): 2-byte; both with a collation
+                    bool large = type == 0x63;
+                    r.ReadBytes(large ? 9 : 7);
                     long length = large ? r.ReadUInt32() : r.ReadUInt16();
                     if (length != (large ? 0xffffffffL : 0xffff))
-                    {
-                        byte[] bytes = r.ReadBytes((int)length);
-                        value = wide ? Encoding.Unicode.GetString(bytes) : Encoding.GetEncoding(28591).GetString(bytes);
-                    }
+                        value = Encoding.Unicode.GetString(r.ReadBytes((int)length));
                 }
                 values.Add(value);
             }
