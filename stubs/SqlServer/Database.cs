@@ -786,7 +786,7 @@ namespace SqlServerStandIn
             Result r = new Result();
             string arg = args.Count > 0 ? args[0] : null;
             Table t = null;
-            if (arg != null && proc != "sp_rename")
+            if (arg != null)
                 tables.TryGetValue(Parts(arg).LastOrDefault() ?? "", out t);
             switch (proc.ToLower())
             {
