@@ -57,7 +57,7 @@ namespace SqlServerStandIn
 
         public int Col(string name)
         {
-            int i = Columns.FindIndex(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase));
+            int i = Columns.FindIndex(c => Database.Same(c.Name, name));
             if (i < 0)
                 throw new SqlError(207, "Invalid column name '{0}'.", name);
             return i;
@@ -105,6 +105,14 @@ namespace SqlServerStandIn
 
     class Database
     {
+        /// <summary>
+        /// Names compare as SQL Server's default collation does, without case
+        /// </summary>
+        public static bool Same(string a, string b)
+        {
+            return string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+        }
+
         SortedDictionary<string, Table> tables = new SortedDictionary<string, Table>(StringComparer.OrdinalIgnoreCase);
         List<Token> tok;
         int pos;
@@ -181,7 +189,7 @@ namespace SqlServerStandIn
 
         bool Is(string word)
         {
-            return Peek != null && Peek.Kind != 's' && Peek.Kind != 'i' && string.Equals(Peek.Text, word, StringComparison.OrdinalIgnoreCase);
+            return Peek != null && Peek.Kind != 's' && Peek.Kind != 'i' && Same(Peek.Text, word);
         }
 
         bool Accept(string word)
@@ -530,7 +538,7 @@ namespace SqlServerStandIn
                 throw Syntax();
             Table t = GetTable(name.GetRange(0, name.Count - 1));
             string full = t.Name + "." + name[name.Count - 1];
-            Index index = t.Indexes.Find(i => string.Equals(i.Name, name[name.Count - 1], StringComparison.OrdinalIgnoreCase));
+            Index index = t.Indexes.Find(i => Same(i.Name, name[name.Count - 1]));
             if (index == null)
                 throw new SqlError(3701, "Cannot drop the index '{0}', because it does not exist or you do not have permission.", full);
             if (index.Primary)
@@ -544,7 +552,7 @@ namespace SqlServerStandIn
         /// </summary>
         static void CheckNoIndex(Table t, string column, string action)
         {
-            Index index = t.Indexes.Find(i => i.Columns.Any(c => string.Equals(c, column, StringComparison.OrdinalIgnoreCase)));
+            Index index = t.Indexes.Find(i => i.Columns.Any(c => Same(c, column)));
             if (index != null)
                 throw new SqlError(5074, "The {0} '{1}' is dependent on column '{2}'. ALTER TABLE {3} {2} failed because one or more objects access this column.",
                     index.Primary ? "object" : "index", index.Name, column, action);
@@ -585,7 +593,7 @@ namespace SqlServerStandIn
                     if (TableConstraint(t))
                         continue;
                     Column c = ColumnDefinition(t, Name());
-                    if (t.Columns.Any(x => string.Equals(x.Name, c.Name, StringComparison.OrdinalIgnoreCase)))
+                    if (t.Columns.Any(x => Same(x.Name, c.Name)))
                         throw new SqlError(2705, "Column names in each table must be unique. Column name '{0}' in table '{1}' is specified more than once.", c.Name, t.Name);
                     if (!c.Nullable && c.Default == null && !c.Identity && t.Rows.Count > 0)
                         throw new SqlError(4901, "ALTER TABLE only allows columns to be added that can contain nulls, or have a DEFAULT definition specified, or the column being added is an identity or timestamp column, or alternatively if none of the previous conditions are satisfied the table must be empty to allow addition of this column. Column '{0}' cannot be added to non-empty table '{1}' because it does not satisfy these conditions.", c.Name, t.Name);
@@ -664,9 +672,9 @@ namespace SqlServerStandIn
             string column = name[name.Count - 1];
             for (int i = 0; i < from.Count; i++)
             {
-                if (name.Count > 1 && !string.Equals(from[i].Name, name[name.Count - 2], StringComparison.OrdinalIgnoreCase))
+                if (name.Count > 1 && !Same(from[i].Name, name[name.Count - 2]))
                     continue;
-                if (from[i].Columns.Any(c => string.Equals(c.Name, column, StringComparison.OrdinalIgnoreCase)))
+                if (from[i].Columns.Any(c => Same(c.Name, column)))
                     return new Operand { Table = i, Column = from[i].Col(column) };
             }
             throw new SqlError(207, "Invalid column name '{0}'.", column);
@@ -833,17 +841,17 @@ namespace SqlServerStandIn
                 throw new SqlError(15248, "Either the parameter @objname is ambiguous or the claimed @objtype is wrong.");
             List<string> name = Parts(args[0]);
             string newName = args[1];
-            if (args.Count > 2 && string.Equals(args[2], "COLUMN", StringComparison.OrdinalIgnoreCase))
+            if (args.Count > 2 && Same(args[2], "COLUMN"))
             {
                 if (name.Count < 2)
                     throw new SqlError(15248, "Either the parameter @objname is ambiguous or the claimed @objtype (COLUMN) is wrong.");
                 Table t = GetTable(name.GetRange(0, name.Count - 1));
                 Column c = t.Columns[t.Col(name[name.Count - 1])];
-                if (t.Columns.Any(x => string.Equals(x.Name, newName, StringComparison.OrdinalIgnoreCase)))
+                if (t.Columns.Any(x => Same(x.Name, newName)))
                     throw new SqlError(15335, "Error: The new name '{0}' is already in use as a COLUMN name and would cause a duplicate that is not permitted.", newName);
                 Save(t.Name);
                 foreach (Index i in t.Indexes)
-                    i.Columns = i.Columns.Select(x => string.Equals(x, c.Name, StringComparison.OrdinalIgnoreCase) ? newName : x).ToList();
+                    i.Columns = i.Columns.Select(x => Same(x, c.Name) ? newName : x).ToList();
                 c.Name = newName;
             }
             else

@@ -48,8 +48,7 @@ namespace VaultLib
 
     public enum DateSortOption
     {
-        Ascending,
-        Descending
+        Ascending
     }
 
     public enum VaultEOL
@@ -245,10 +244,7 @@ namespace VaultClientIntegrationLib
         public static VaultHistoryItem[] ProcessCommandHistory(string path, bool recursive, DateSortOption sortOption, string includeUsers, string excludeUsers,
             string includeActions, string excludeActions, string beginDate, string endDate, long beginVersion, long endVersion, int rowLimit)
         {
-            IEnumerable<VaultHistoryItem> items = History(path).Where(h => h.Version >= beginVersion && h.Version <= endVersion);
-            if (sortOption == DateSortOption.Descending)
-                items = items.Reverse();
-            return items.Take(rowLimit).ToArray();
+            return History(path).Where(h => h.Version >= beginVersion && h.Version <= endVersion).Take(rowLimit).ToArray();
         }
 
         public static void SetWorkingFolder(string repositoryPath, string localFolder, bool createFolder)
