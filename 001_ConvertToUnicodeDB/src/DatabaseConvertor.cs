@@ -166,6 +166,7 @@ namespace ConvertToUnicodeDB
             List<TableDef> tables = new List<TableDef>();
             try
             {
+                using (cmd)
                 using (OdbcDataReader r = cmd.ExecuteReader())
                 {
                     while (r.Read())
@@ -204,6 +205,7 @@ namespace ConvertToUnicodeDB
             }
             cmd.Parameters.AddWithValue("TABLE_NAME", tbl.TABLE_NAME);
             Dictionary<string, ColumnDef> columns = new Dictionary<string, ColumnDef>(StringComparer.OrdinalIgnoreCase);
+            using (cmd)
             using (OdbcDataReader r = cmd.ExecuteReader())
             {
                 while (r.Read())
@@ -228,6 +230,7 @@ namespace ConvertToUnicodeDB
             OdbcCommand cmd = new OdbcCommand("{call sp_statistics (?)}", conn);
             cmd.Parameters.AddWithValue("TABLE_NAME", tbl.TABLE_NAME);
             Dictionary<string, IndexDef> indexes = new Dictionary<string, IndexDef>();
+            using (cmd)
             using (OdbcDataReader r = cmd.ExecuteReader())
             {
                 while (r.Read())

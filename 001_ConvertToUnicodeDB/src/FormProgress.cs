@@ -107,11 +107,19 @@ namespace ConvertToUnicodeDB
                     string execFullName = Application.ExecutablePath;
                     // The log goes next to the executable with the same base name; the last four
                     // characters (".exe") are replaced with ".log". It overwrites any earlier log
-                    // on every run that connects.
+                    // on every run that connects. A log that can not be written is reported, and
+                    // the form still closes.
                     execFullName = execFullName.Substring(0, execFullName.Length - 4) + ".log";
-                    using (StreamWriter writer = new StreamWriter(execFullName))
+                    try
                     {
-                        writer.WriteLine(richTextMsg.Text.Replace("\n", "\r\n"));
+                        using (StreamWriter writer = new StreamWriter(execFullName))
+                        {
+                            writer.WriteLine(richTextMsg.Text.Replace("\n", "\r\n"));
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message);
                     }
 
                 }

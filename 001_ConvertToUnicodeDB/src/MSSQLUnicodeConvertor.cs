@@ -107,26 +107,29 @@ namespace ConvertToUnicodeDB
                     /* obtain index list */
                     cmd.CommandText = string.Format("EXEC sp_helpindex '{0}'",tbl.TABLE_NAME);
                     Dictionary<string, string> indexList = new Dictionary<string, string>();
+                    Dictionary<string, string> indexKind = new Dictionary<string, string>();
                     using (OdbcDataReader r = cmd.ExecuteReader())
                     {
                         while (r.Read())
                         {
-                            // sp_helpindex returns the index name in column 0 and a
-                            // comma-separated key list in column 2.
+                            // sp_helpindex returns the index name in column 0, its description
+                            // ("clustered, unique, ...") in column 1 and a key list such as
+                            // "name, email" in column 2.
                             string iname = r.GetString(0);
+                            string idesc = r.GetString(1);
                             string ifield = r.GetString(2);
                             // Commas are added at both ends so the first and last names of the
                             // list can be matched like the middle ones.
-                            string tmpifld = "," + ifield + ",";
+                            string tmpifld = "," + ifield.Replace(", ", ",") + ",";
                             foreach (KeyValuePair<string, UnicodeFieldDef> item in unicodeColumnDict)
                             {                                
                                 // Only columns altered in place are checked, because an index on
                                 // such a column has to be dropped before ALTER COLUMN will run.
-                                // The match is a plain substring search, so a column whose name
-                                // sits inside another name also matches.
-                                if (item.Value.canAlterDirectly && (tmpifld.IndexOf(item.Value.name) >= 0))
+                                // Only a whole key name matches, not one that sits inside another.
+                                if (item.Value.canAlterDirectly && (tmpifld.IndexOf("," + item.Value.name + ",") >= 0))
                                 {
                                     indexList[iname] = ifield;
+                                    indexKind[iname] = (idesc.Contains("unique") ? "unique " : "") + (idesc.StartsWith("clustered") ? "clustered " : "");
                                 }
                             }
                         }
@@ -136,7 +139,7 @@ namespace ConvertToUnicodeDB
                     {
                         // Indexes are dropped before any column changes. They are recreated from
                         // the saved key list after all columns are converted.
-                        cmd.CommandText=string.Format("Drop index {0}.{1}",tbl.TABLE_NAME,item.Key);
+                        cmd.CommandText=string.Format("Drop index [{0}].[{1}]",tbl.TABLE_NAME,item.Key);
                         cmd.ExecuteNonQuery();
                     }
                     //end of index manipulation
@@ -194,9 +197,9 @@ namespace ConvertToUnicodeDB
                     //Re-create index
                     foreach (KeyValuePair<string, string> item in indexList)
                     {
-                        // Every index is rebuilt as a plain, non-unique index, whatever its kind
-                        // was before it was dropped.
-                        cmd.CommandText=string.Format ("Create index {0} on {1} ({2})",item.Key,tbl.TABLE_NAME,item.Value);
+                        // Each index is rebuilt as unique and clustered as it was before it was
+                        // dropped.
+                        cmd.CommandText=string.Format ("Create {3}index [{0}] on [{1}] ({2})",item.Key,tbl.TABLE_NAME,item.Value,indexKind[item.Key]);
                         cmd.ExecuteNonQuery();
                     }
                     availableMsg.AppendFormat("succeeded{0}", Environment.NewLine);RaiseMessageEvent();
@@ -206,6 +209,7 @@ namespace ConvertToUnicodeDB
                     availableMsg.AppendFormat("Failed{0}ODBC Error:{1}{0}", Environment.NewLine, odbcex.Message); RaiseMessageEvent();
                     hasFailed = true;
                 }
+                cmd.Dispose();
                 if (hasFailed)
                 {
                     // Rollback has to run before the retry, because ToUnicodeDB2 opens its own
@@ -329,7 +333,7 @@ namespace ConvertToUnicodeDB
                         // nvarchar allows at most 4000 characters, so a larger varchar(n) becomes
                         // nvarchar(MAX). For example, varchar(5000) becomes nvarchar (MAX) and
                         // varchar(200) becomes nvarchar (200).
-                        if (size > 3999)
+                        if (size > 4000)
                             fieldDef.AppendFormat("nvarchar (MAX)");
                         else
                             fieldDef.AppendFormat("nvarchar ({0})", col.COLUMN_SIZE);
@@ -369,6 +373,16 @@ namespace ConvertToUnicodeDB
             unicodeColumnDict = GetNonUicodeFields2(columnList);
             if (unicodeColumnDict.Count > 0)
             {
+                // The copy below carries no defaults, check constraints, foreign keys or triggers,
+                // so a table that has any of them is left as it is rather than lose them.
+                OdbcCommand objCmd = new OdbcCommand("SELECT name FROM sys.objects WHERE parent_object_id = OBJECT_ID(?) AND type IN ('C', 'D', 'F', 'TR')", conn);
+                objCmd.Parameters.AddWithValue("TABLE_NAME", tbl.TABLE_NAME);
+                using (objCmd)
+                using (OdbcDataReader r = objCmd.ExecuteReader())
+                {
+                    if (r.Read())
+                        return false;
+                }
                 OdbcTransaction transaction = conn.BeginTransaction();
                 bool hasFailed = false;
                 try
@@ -399,7 +413,7 @@ namespace ConvertToUnicodeDB
                         // An added IDENTITY column numbers the existing rows. It serves as the
                         // join key that matches each copied row to its source row.
                         tmpIDCol = DatabaseConvertor.GetFieldTempName(columnList, null, "rowID");
-                        cmd.CommandText = string.Format("ALTER TABLE {0} {1} ADD [{2}] int IDENTITY(1,1) NOT NULL", tbl.TABLE_NAME, Environment.NewLine, tmpIDCol);
+                        cmd.CommandText = string.Format("ALTER TABLE [{0}] {1} ADD [{2}] int IDENTITY(1,1) NOT NULL", tbl.TABLE_NAME, Environment.NewLine, tmpIDCol);
                         cmd.ExecuteNonQuery();
                     }
                     copyField.Remove(0, copyField.Length);
@@ -414,7 +428,7 @@ namespace ConvertToUnicodeDB
                     String tmpTableName = DatabaseConvertor.GetTableTempName(tblNameList, null, string.Format("{0}_temp", tbl.TABLE_NAME));
                     // SELECT INTO creates the temporary table and leaves out the columns being
                     // converted. Those are added with Unicode types right after.
-                    cmd.CommandText = string.Format("SELECT {0} INTO {1} FROM {2}", copyField.ToString(), tmpTableName, tbl.TABLE_NAME);
+                    cmd.CommandText = string.Format("SELECT {0} INTO [{1}] FROM [{2}]", copyField.ToString(), tmpTableName, tbl.TABLE_NAME);
                     cmd.ExecuteNonQuery();
                     //2.3 create columns with unicode type
                     createField.Remove(0, createField.Length);
@@ -454,14 +468,14 @@ namespace ConvertToUnicodeDB
                         // NON_UNIQUE "0" marks a unique index.
                         if (onedef.TYPE == "1")  //it is a primary key
                         {
-                            cmd.CommandText = string.Format("ALTER TABLE [{0}] ADD CONSTRAINT {1} PRIMARY KEY ({2})", tbl.TABLE_NAME, onedef.INDEX_NAME, onedef.IndexColumns);
+                            cmd.CommandText = string.Format("ALTER TABLE [{0}] ADD CONSTRAINT [{1}] PRIMARY KEY ({2})", tbl.TABLE_NAME, onedef.INDEX_NAME, onedef.IndexColumns);
                         }
                         else
                         {
                             if (onedef.NON_UNIQUE == "0")  //it is a unique index but not a primary key
-                                cmd.CommandText = string.Format("CREATE UNIQUE INDEX {0} ON {1} ({2})", onedef.INDEX_NAME, tbl.TABLE_NAME, onedef.IndexColumns);
+                                cmd.CommandText = string.Format("CREATE UNIQUE INDEX [{0}] ON [{1}] ({2})", onedef.INDEX_NAME, tbl.TABLE_NAME, onedef.IndexColumns);
                             else
-                                cmd.CommandText = string.Format("CREATE INDEX {0} ON {1} ({2})", onedef.INDEX_NAME, tbl.TABLE_NAME, onedef.IndexColumns);
+                                cmd.CommandText = string.Format("CREATE INDEX [{0}] ON [{1}] ({2})", onedef.INDEX_NAME, tbl.TABLE_NAME, onedef.IndexColumns);
                         }
                         cmd.ExecuteNonQuery();
                     }
@@ -548,7 +562,7 @@ namespace ConvertToUnicodeDB
                         unicodeField.tempName = string.Format("{0}_Temp", col.COLUMN_NAME);
                         unicodeField.tempName = DatabaseConvertor.GetFieldTempName(columnDict, tempNameList, unicodeField.tempName);
                         fieldDef.Remove(0, fieldDef.Length);
-                        fieldDef.AppendFormat("nvarchar({0})", col.COLUMN_SIZE);
+                        fieldDef.AppendFormat("nvarchar({0})", int.Parse(col.COLUMN_SIZE) > 4000 ? "MAX" : col.COLUMN_SIZE);
                         if (col.NULLABLE == "1")
                             fieldDef.Append(" NULL");
                         else

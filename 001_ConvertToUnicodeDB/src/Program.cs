@@ -13,12 +13,9 @@ namespace ConvertToUnicodeDB
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            // Arguments are split on spaces from the raw command line, so element 0 is the
-            // executable. With three or more arguments, the job runs unattended on the DSN, user
-            // ID and password given. A value that contains a space breaks this split.
-            string cmdLine=Environment.CommandLine;
-            char[] sep = { ' ' };
-            string[] cmdArr = cmdLine.Split(sep, StringSplitOptions.RemoveEmptyEntries);
+            // Element 0 is the executable, whatever folder it is in. With three or more arguments,
+            // the job runs unattended on the DSN, user ID and password given.
+            string[] cmdArr = Environment.GetCommandLineArgs();
             Form form = null;
             if (cmdArr.Length > 3)
             {

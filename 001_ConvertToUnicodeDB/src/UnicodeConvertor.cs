@@ -38,7 +38,7 @@ namespace ConvertToUnicodeDB
             List<TableDef> tables;
             Dictionary<string, ColumnDef> columnDict;
             Dictionary<string, UnicodeFieldDef> newColumnDict;
-            OdbcCommand cmd;
+            OdbcCommand cmd = null;
             OdbcTransaction trans;
             StringBuilder SQL_All = new StringBuilder();
             StringBuilder SQL_Type = new StringBuilder();
@@ -201,6 +201,7 @@ namespace ConvertToUnicodeDB
                     RaiseMessageEvent();
                     hasError = true;
                 }
+                cmd.Dispose();
                 if (hasError)
                 {
                     trans.Rollback();

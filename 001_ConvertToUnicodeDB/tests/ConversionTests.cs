@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.Odbc;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -52,6 +53,7 @@ namespace ConvertToUnicodeDB.Tests
                     Assert.Equal(3, RowCount(conn, "Customer"));
                     Assert.Equal(3, RowCount(conn, "Country"));
                     Assert.Equal("name", db.GetIndexDef(conn, new TableDef { TABLE_NAME = "Customer" })["IX_Customer_name"].IndexColumns);
+                    Assert.Equal("0", db.GetIndexDef(conn, new TableDef { TABLE_NAME = "Customer" })["UX_Customer_email"].NON_UNIQUE);
                 }
             }
         }
@@ -70,6 +72,10 @@ namespace ConvertToUnicodeDB.Tests
                 Assert.Equal("1", key.TYPE);
                 Assert.Equal("code", key.IndexColumns);
                 Assert.Equal(3, RowCount(conn, "Country"));
+                // A copy would lose the default, so the table stays as it is
+                new OdbcCommand("CREATE TABLE Product (code char(4) NOT NULL, state char(1) NOT NULL DEFAULT 'A')", conn).ExecuteNonQuery();
+                Assert.False(convertor.ToUnicodeDB2(conn, new TableDef { TABLE_NAME = "Product" }, new List<string> { "Country", "Customer", "Orders", "Product" }));
+                Assert.Equal("code char, state char", Types(convertor, conn, "Product"));
             }
         }
 
@@ -95,7 +101,10 @@ namespace ConvertToUnicodeDB.Tests
         {
             using (new StandIn())
             {
-                string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ConvertToUnicodeDB.exe");
+                // Installed in a folder whose path holds spaces
+                string exe = Path.Combine(Path.GetTempPath(), "Convert To Unicode DB", "ConvertToUnicodeDB.exe");
+                Directory.CreateDirectory(Path.GetDirectoryName(exe));
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ConvertToUnicodeDB.exe"), exe, true);
                 string log = Path.ChangeExtension(exe, ".log");
                 File.Delete(log);
                 Process run = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" TxCRMDB dbadmin Secret123") { UseShellExecute = false });
@@ -116,24 +125,65 @@ namespace ConvertToUnicodeDB.Tests
             {
                 string log = Application.ExecutablePath.Substring(0, Application.ExecutablePath.Length - 4) + ".log";
                 File.Delete(log);
-                Thread ui = new Thread(() =>
-                {
-                    FormMain form = new FormMain();
-                    form.Shown += (s, e) =>
-                    {
-                        form.Controls["textBoxDSN"].Text = "TxCRMDB";
-                        form.Controls["textBoxUserID"].Text = "dbadmin";
-                        form.Controls["textBoxPassword"].Text = "Secret123";
-                        ((Button)form.Controls["buttonConvert"]).PerformClick();
-                        form.Close();
-                    };
-                    Application.Run(form);
-                });
-                ui.SetApartmentState(ApartmentState.STA);
-                ui.Start();
-                Assert.True(ui.Join(60000));
+                Assert.Equal(0, RunMainWindow());
                 Assert.Contains("Tables have been successfully converted(Succeeded):  2", File.ReadAllText(log));
+                // A log that can not be written is reported in a message box, and the windows close
+                File.Delete(log);
+                Directory.CreateDirectory(log);
+                try
+                {
+                    Assert.Equal(1, RunMainWindow());
+                }
+                finally
+                {
+                    Directory.Delete(log);
+                }
             }
+        }
+
+        /// <summary>
+        /// Types the stand-in's DSN into FormMain and presses its button; returns the number of
+        /// message boxes that were shown (and closed)
+        /// </summary>
+        static int RunMainWindow()
+        {
+            int messages = 0;
+            Exception error = null;
+            Thread ui = new Thread(() =>
+            {
+                FormMain form = new FormMain();
+                System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 200 };
+                closer.Tick += (s, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => !(f is FormMain) && !(f is FormProgress)).ToList())
+                    {
+                        messages++;
+                        box.Close();
+                    }
+                };
+                closer.Start();
+                form.Shown += (s, e) =>
+                {
+                    form.Controls["textBoxDSN"].Text = "TxCRMDB";
+                    form.Controls["textBoxUserID"].Text = "dbadmin";
+                    form.Controls["textBoxPassword"].Text = "Secret123";
+                    ((Button)form.Controls["buttonConvert"]).PerformClick();
+                    form.Close();
+                };
+                try
+                {
+                    Application.Run(form);
+                }
+                catch (Exception ex)
+                {
+                    error = ex;
+                }
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            Assert.True(ui.Join(60000));
+            Assert.Null(error);
+            return messages;
         }
     }
 }

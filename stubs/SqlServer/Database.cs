@@ -65,12 +65,13 @@ namespace SqlServerStandIn
     }
 
     /// <summary>
-    /// A column of one of the statement's tables, or a constant when Table is -1
+    /// A column of one of the statement's tables, or a constant when Table is -1, or the list of an IN
     /// </summary>
     class Operand
     {
         public int Table = -1, Column;
         public string Value;
+        public List<string> Values;
 
         public string Get(List<string>[] rows)
         {
@@ -262,9 +263,25 @@ namespace SqlServerStandIn
         Table GetTable(List<string> name)
         {
             Table t;
+            if (name.Count == 2 && Same(name[0], "sys") && Same(name[1], "objects"))
+                return Objects();
             if (!tables.TryGetValue(name[name.Count - 1], out t))
                 throw new SqlError(208, "Invalid object name '{0}'.", string.Join(".", name));
             return t;
+        }
+
+        /// <summary>
+        /// sys.objects as far as it is read here: each column default, as an object of type D of its table
+        /// </summary>
+        Table Objects()
+        {
+            Table view = new Table { Name = "objects" };
+            foreach (string column in new[] { "name", "parent_object_id", "type" })
+                view.Columns.Add(new Column { Name = column, Type = "nvarchar", Size = 128 });
+            foreach (Table t in tables.Values)
+                foreach (Column c in t.Columns.Where(c => c.Default != null))
+                    view.Rows.Add(new List<string> { "DF_" + t.Name + "_" + c.Name, t.Name, "D" });
+            return view;
         }
 
         /// <summary>
@@ -659,6 +676,7 @@ namespace SqlServerStandIn
                 return;
             Table copy = new Table { Name = into[into.Count - 1], NextIdentity = t.NextIdentity };
             copy.Columns = columns.Select(i => t.Columns[i].Clone()).ToList();
+            copy.Columns.ForEach(c => c.Default = null);
             copy.Rows = r.Rows;
             AddTable(copy);
             r.Names = null;
@@ -682,13 +700,21 @@ namespace SqlServerStandIn
 
         Operand Operand(List<Table> from)
         {
+            if (Accept("OBJECT_ID"))
+            {
+                Expect("(");
+                string name = Literal();
+                Expect(")");
+                Table t;
+                return new Operand { Value = name != null && tables.TryGetValue(Parts(name).LastOrDefault() ?? "", out t) ? t.Name : null };
+            }
             if (Peek != null && (Peek.Kind == 'w' || Peek.Kind == 'i') && !Is("NULL"))
                 return Resolve(Dotted(), from);
             return new Operand { Value = Literal() };
         }
 
         /// <summary>
-        /// WHERE a = b [AND c = d ...], as pairs of operands
+        /// WHERE a = b [AND c IN (d, e) ...], as pairs of operands
         /// </summary>
         List<Operand[]> Where(List<Table> from)
         {
@@ -698,6 +724,17 @@ namespace SqlServerStandIn
             do
             {
                 Operand left = Operand(from);
+                if (Accept("IN"))
+                {
+                    Operand list = new Operand { Values = new List<string>() };
+                    Expect("(");
+                    do
+                        list.Values.Add(Literal());
+                    while (Accept(","));
+                    Expect(")");
+                    pairs.Add(new Operand[] { left, list });
+                    continue;
+                }
                 Expect("=");
                 pairs.Add(new Operand[] { left, Operand(from) });
             }
@@ -710,7 +747,7 @@ namespace SqlServerStandIn
             foreach (Operand[] pair in where)
             {
                 string left = pair[0].Get(rows);
-                if (left == null || left != pair[1].Get(rows))
+                if (left == null || (pair[1].Values != null ? !pair[1].Values.Contains(left) : left != pair[1].Get(rows)))
                     return false;
             }
             return true;

@@ -7,6 +7,7 @@ CREATE TABLE Customer (
     memo text NULL
 );
 CREATE INDEX IX_Customer_name ON Customer (name);
+CREATE UNIQUE INDEX UX_Customer_email ON Customer (email);
 INSERT INTO Customer (name, email, notes, memo) VALUES
     ('Alice', 'alice@example.com', 'First customer', 'Pays by card'),
     ('Bob', NULL, 'Asks for invoices', NULL),
