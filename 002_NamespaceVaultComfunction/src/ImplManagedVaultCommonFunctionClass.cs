@@ -80,7 +80,9 @@ namespace NamespaceVaultComfunction
             {
                 // A new ClientInstance is created on every login that isn't reused, and it
                 // replaces the shared ServerOperations.client.ClientInstance. Other instances of
-                // this class that use the static client see the new session too.
+                // this class that use the static client see the new session too. The session it
+                // replaces is logged out first.
+                Logout();
                 ServerOperations.client.ClientInstance = new ClientInstance();
                 ServerOperations.client.ClientInstance.Init(VaultConnection.AccessLevelType.Client, @"C:\path\to\cache\directory");
                 m_strCacheFileFolder = @"C:\path\to\cache\directory";
@@ -248,6 +250,7 @@ namespace NamespaceVaultComfunction
 			                   m_strCacheFileFolder = @"C:\path\to\cache\directory";
 						    }
 							
+						   Logout();
 						   ServerOperations.client.ClientInstance = new ClientInstance();
                            ServerOperations.client.ClientInstance.Init(VaultConnection.AccessLevelType.Client, m_strCacheFileFolder);
                            ServerOperations.client.LoginOptions.User = m_strUserName;
@@ -266,11 +269,11 @@ namespace NamespaceVaultComfunction
                                    break;
                                }
                            }
+                           result = "";
 					}
 			        catch (System.Exception ex2)
 					{
-					    // The second error replaces the first one, so only the message from the
-					    // retry is returned.
+					    // A retry that works returns "", one that fails returns its own error.
 					    result = ex2.Message;
 					} 				 				
 				}				
@@ -345,6 +348,7 @@ namespace NamespaceVaultComfunction
 			                   m_strCacheFileFolder = @"C:\path\to\cache\directory";
 						    }
 						   
+						   Logout();
 						   ServerOperations.client.ClientInstance = new ClientInstance();
 						    ServerOperations.client.ClientInstance.Init(VaultConnection.AccessLevelType.Client, m_strCacheFileFolder);
 
@@ -361,6 +365,7 @@ namespace NamespaceVaultComfunction
                                    break;
                                }
                            }
+                           result = "";
 					}
 			        catch (System.Exception ex2)
 					{
@@ -376,7 +381,8 @@ namespace NamespaceVaultComfunction
         public int GetRepositoryCount(string strBaseUrl)
         {
             //如果没有登陆，自动登陆    
-            Login(strBaseUrl, m_strUserName, m_strPassword);
+            if (Login(strBaseUrl, m_strUserName, m_strPassword) != "")
+                return 0;
 
             VaultLib.VaultRepositoryInfo[] repositoryInfo;
             // Lists repositories from the server on every call. Count and name calls that are
@@ -399,7 +405,9 @@ namespace NamespaceVaultComfunction
         public string GetRepositoryName(string strBaseUrl, int index)
         {
             //如果没有登陆，自动登陆
-            Login(strBaseUrl, m_strUserName, m_strPassword);
+            string error = Login(strBaseUrl, m_strUserName, m_strPassword);
+            if (error != "")
+                return error;
 
             VaultLib.VaultRepositoryInfo[] arrRepository;
             arrRepository = ServerOperations.ProcessCommandListRepositories();
@@ -420,11 +428,12 @@ namespace NamespaceVaultComfunction
 		public int GetFolderItemCount(string strBaseUrl, string strRepositoryName, string strFolderPath)
         {
             //如果没有登陆，自动登陆
-            Login(strBaseUrl, m_strUserName, m_strPassword);
+            if (Login(strBaseUrl, m_strUserName, m_strPassword) != "")
+                return 0;
 
-            // The repository switch result is ignored. If the switch fails, the listing below runs
-            // against whatever repository is currently active.
-            SetInitRepositoryByName(strBaseUrl, strRepositoryName);
+            // If the login or the repository switch fails, nothing is listed: the count is 0.
+            if (SetInitRepositoryByName(strBaseUrl, strRepositoryName) != "")
+                return 0;
 					
 			int nCount = 0;
 			
@@ -445,9 +454,13 @@ namespace NamespaceVaultComfunction
 		public String GetFolderItemName(string strBaseUrl, string strRepositoryName, string strFolderPath, int index)
 		{ 
             //如果没有登陆，自动登陆
-            Login(strBaseUrl, m_strUserName, m_strPassword);
+            string error = Login(strBaseUrl, m_strUserName, m_strPassword);
+            if (error != "")
+                return error;
 
-            SetInitRepositoryByName(strBaseUrl, strRepositoryName);
+            error = SetInitRepositoryByName(strBaseUrl, strRepositoryName);
+            if (error != "")
+                return error;
             
 			string strItemName = "";
 							
@@ -468,9 +481,11 @@ namespace NamespaceVaultComfunction
 		public int GetFileItemCount(string strBaseUrl, string strRepositoryName, string strFolderPath)
         {
             //如果没有登陆，自动登陆
-            Login(strBaseUrl, m_strUserName, m_strPassword);
+            if (Login(strBaseUrl, m_strUserName, m_strPassword) != "")
+                return 0;
 
-            SetInitRepositoryByName(strBaseUrl, strRepositoryName);
+            if (SetInitRepositoryByName(strBaseUrl, strRepositoryName) != "")
+                return 0;
 					
 			int nCount = 0;
 									
@@ -488,9 +503,13 @@ namespace NamespaceVaultComfunction
 		public String GetFileItemName(string strBaseUrl, string strRepositoryName, string strFolderPath, int index)
 		{
             //如果没有登陆，自动登陆
-            Login(strBaseUrl, m_strUserName, m_strPassword);
+            string error = Login(strBaseUrl, m_strUserName, m_strPassword);
+            if (error != "")
+                return error;
 
-            SetInitRepositoryByName(strBaseUrl, strRepositoryName);
+            error = SetInitRepositoryByName(strBaseUrl, strRepositoryName);
+            if (error != "")
+                return error;
 							
 			string strItemName = "";
 										
@@ -510,9 +529,11 @@ namespace NamespaceVaultComfunction
         public long GetFileItemVersion(string strBaseUrl, string strRepositoryName, string strFolderPath, string strFileFullPath)
 		{
             //如果没有登陆，自动登陆
-            Login(strBaseUrl, m_strUserName, m_strPassword);
+            if (Login(strBaseUrl, m_strUserName, m_strPassword) != "")
+                return 1;
 
-            SetInitRepositoryByName(strBaseUrl, strRepositoryName);
+            if (SetInitRepositoryByName(strBaseUrl, strRepositoryName) != "")
+                return 1;
 					
 			// Returns 1 when the folder is empty or no file matches, so callers can't tell a
 			// missing file from one at version 1.
@@ -547,9 +568,11 @@ namespace NamespaceVaultComfunction
 		public System.DateTime GetFileItemDate(string strBaseUrl, string strRepositoryName, string strFolderPath, string strFileFullPath)
 		{
             //如果没有登陆，自动登陆
-            Login(strBaseUrl, m_strUserName, m_strPassword);
+            if (Login(strBaseUrl, m_strUserName, m_strPassword) != "")
+                return System.DateTime.Now;
 
-            SetInitRepositoryByName(strBaseUrl, strRepositoryName);
+            if (SetInitRepositoryByName(strBaseUrl, strRepositoryName) != "")
+                return System.DateTime.Now;
 						
 			// Falls back to the current local time when no file matches, so the return value
 			// doesn't show whether the file was found.
@@ -584,9 +607,13 @@ namespace NamespaceVaultComfunction
 		{
 			string lastCheckin = "";
             //如果没有登陆，自动登陆
-            Login(strBaseUrl, m_strUserName, m_strPassword);
+            string error = Login(strBaseUrl, m_strUserName, m_strPassword);
+            if (error != "")
+                return error;
 
-            SetInitRepositoryByName(strBaseUrl, strRepositoryName);
+            error = SetInitRepositoryByName(strBaseUrl, strRepositoryName);
+            if (error != "")
+                return error;
 			
 			// A version of 0 or less means history from version 0 to 1. Otherwise the range is a
 			// single version, nVersion to nVersion. The last argument limits the result to one
@@ -636,10 +663,11 @@ namespace NamespaceVaultComfunction
                         
 					}
 				} 
-			    catch (System.Exception) 
+			    catch (System.Exception ex) 
 			    {
-				      // History errors are swallowed and give "", the same as "no history found".
-				      return lastCheckin;
+				      // A history error comes back as its message, as a failed login does, not as
+				      // the "" of a file with no history.
+				      return ex.Message;
 			    }
 
             return lastCheckin;					
@@ -651,9 +679,13 @@ namespace NamespaceVaultComfunction
              string result = "";
 
             //如果没有登陆，自动登陆
-             Login(strBaseUrl, m_strUserName, m_strPassword);
+             result = Login(strBaseUrl, m_strUserName, m_strPassword);
+             if (result != "")
+                 return result;
 
-             SetInitRepositoryByName(strBaseUrl, strRepositoryName);
+             result = SetInitRepositoryByName(strBaseUrl, strRepositoryName);
+             if (result != "")
+                 return result;
 
 
              System.Collections.ArrayList arryFilePath = new System.Collections.ArrayList();
@@ -674,12 +706,12 @@ namespace NamespaceVaultComfunction
 
                  //设置working folder
                  //工作目录F:\\vaultCheckout需要物理上存在，并且为Vault的working folder
-                  string serverFilePath = @"$/456/dt123.pdf";
+                  string serverFilePath = strFileFullPath;
                   string strLocalWorkingFolder = @"F:\vaultCheckout\123";
                  ServerOperations.SetWorkingFolder(serverFilePath, strLocalWorkingFolder, false);
 			
                 //开始Vault check out 下载文件
-                 ServerOperations.ProcessCommandCheckout(arryFilePath.ToArray(typeof(string)) as string[], checkoutExclusive, true, getOptions);               
+                 ServerOperations.ProcessCommandCheckout(arryFilePath.ToArray(typeof(string)) as string[], checkoutExclusive, getLatest, getOptions);               
              }
              catch (System.Exception ex)
              {

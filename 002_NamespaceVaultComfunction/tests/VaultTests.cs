@@ -78,7 +78,7 @@ namespace NamespaceVaultComfunction.Tests
         {
             Assert.Equal("", vault.Login(Url, "admin", "admin123"));
             ServerOperations.Logout();
-            Assert.NotEqual("", vault.SetInitRepositoryByName(Url, "Beta"));
+            Assert.Equal("", vault.SetInitRepositoryByName(Url, "Beta"));
             Assert.True(ServerOperations.client.ClientInstance.Connection.Connected);
             Assert.Equal("Beta", ServerOperations.client.ClientInstance.Repository.RepName);
         }
@@ -107,6 +107,10 @@ namespace NamespaceVaultComfunction.Tests
                 Assert.Equal("", vault.Login(Url, "admin", "admin123"));
                 Assert.Equal("", vault.CheckOut(Url, "Alpha", "$/456/dt123.pdf", true, true));
                 Assert.Equal("drawing", File.ReadAllText(Path.Combine(WorkingFolder, "dt123.pdf")));
+                Assert.Equal("", vault.CheckOut(Url, "Alpha", "$/456/a.txt", false, false));
+                Assert.False(File.Exists(Path.Combine(WorkingFolder, "a.txt")));
+                Assert.Equal("", vault.CheckOut(Url, "Alpha", "$/456/a.txt", false, true));
+                Assert.Equal("a", File.ReadAllText(Path.Combine(WorkingFolder, "a.txt")));
                 Assert.Equal("", vault.Login(Url, "bob", "bob123"));
                 Assert.Contains("checked out exclusively by admin", vault.CheckOut(Url, "Alpha", "$/456/dt123.pdf", false, true));
             }
