@@ -385,9 +385,9 @@ namespace ConvertToUnicodeDB
                 }
                 OdbcTransaction transaction = conn.BeginTransaction();
                 bool hasFailed = false;
+                OdbcCommand cmd = new OdbcCommand();
                 try
                 {
-                    OdbcCommand cmd = new OdbcCommand();
                     cmd.CommandTimeout = 0;
                     cmd.Connection = conn;
                     cmd.Transaction = transaction;
@@ -485,6 +485,7 @@ namespace ConvertToUnicodeDB
                     MessageBox.Show(odbcex.Message); 
                     hasFailed = true;
                 }
+                cmd.Dispose();
                 if (hasFailed)
                 {
                    transaction.Rollback();
@@ -496,11 +497,12 @@ namespace ConvertToUnicodeDB
                 {
                     try {
                         //fix permission
-                        OdbcCommand cmd = new OdbcCommand();
+                        cmd = new OdbcCommand();
                         cmd.CommandTimeout = 0;
                         cmd.Connection = conn;                        
                         cmd.CommandText = string.Format("GRANT ALL ON [{0}] TO dbadmin", tbl.TABLE_NAME);
-                        cmd.ExecuteNonQuery();
+                        using (cmd)
+                            cmd.ExecuteNonQuery();
                     }
                     catch
                     { 
