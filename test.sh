@@ -6,8 +6,8 @@ runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tool
 xvfb=""
 [ -z "${DISPLAY:-}" ] && xvfb="xvfb-run -a"
 rc=0
-for tests in 001_ConvertToUnicodeDB/tests/bin/Debug/net48/ConvertToUnicodeDB.Tests.dll \
-             002_NamespaceVaultComfunction/tests/bin/Debug/net48/NamespaceVaultComfunction.Tests.dll; do
+for tests in ConvertToUnicodeDB/tests/bin/Debug/net48/ConvertToUnicodeDB.Tests.dll \
+             NamespaceVaultComfunction/tests/bin/Debug/net48/NamespaceVaultComfunction.Tests.dll; do
     $xvfb mono "$runner" "$tests" || rc=1
 done
 exit $rc
