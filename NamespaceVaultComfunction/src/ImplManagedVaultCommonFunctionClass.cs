@@ -387,7 +387,7 @@ namespace NamespaceVaultComfunction
             VaultLib.VaultRepositoryInfo[] repositoryInfo;
             // Lists repositories from the server on every call. Count and name calls that are
             // paired are only consistent if the list doesn't change between them.
-            repositoryInfo = ServerOperations.ProcessCommandListRepositories() as VaultRepositoryInfo[];
+            repositoryInfo = ServerOperations.ProcessCommandListRepositories();
 
             if (repositoryInfo != null)
             {
@@ -415,7 +415,7 @@ namespace NamespaceVaultComfunction
             // A negative index isn't guarded and throws. An index past the end returns "".
             if ((arrRepository != null) && (index < arrRepository.Length))
             {
-                VaultRepositoryInfo repository = arrRepository[index] as VaultRepositoryInfo;
+                VaultRepositoryInfo repository = arrRepository[index];
                 if (repository != null)
                 {
                     return repository.RepName;
@@ -628,7 +628,6 @@ namespace NamespaceVaultComfunction
 			else
 			{
 				startVersion = nVersion;
-				nVersion = nVersion;
 			}
 			
 			
@@ -651,7 +650,7 @@ namespace NamespaceVaultComfunction
 					{
 						for(int  i = 0;i<arraItems.Length;i++)
                         {
-                             VaultHistoryItem versionHistoryItem = (VaultHistoryItem)arraItems[i];
+                             VaultHistoryItem versionHistoryItem = arraItems[i];
                              // Only the first history item is used. Because of the row limit, at
                              // most one item is expected.
                              if (i == 0)
@@ -706,9 +705,8 @@ namespace NamespaceVaultComfunction
 
                  //设置working folder
                  //工作目录F:\\vaultCheckout需要物理上存在，并且为Vault的working folder
-                  string serverFilePath = strFileFullPath;
                   string strLocalWorkingFolder = @"F:\vaultCheckout\123";
-                 ServerOperations.SetWorkingFolder(serverFilePath, strLocalWorkingFolder, false);
+                 ServerOperations.SetWorkingFolder(strFileFullPath, strLocalWorkingFolder, false);
 			
                 //开始Vault check out 下载文件
                  ServerOperations.ProcessCommandCheckout(arryFilePath.ToArray(typeof(string)) as string[], checkoutExclusive, getLatest, getOptions);               
