@@ -34,8 +34,8 @@ namespace ConvertToUnicodeDB
             // fragment builds on the text before it.
             availableMsg.Remove(0, availableMsg.Length);
             availableMsg.Append("Retrieve table definition...");RaiseMessageEvent();
-            List<TableDef> tableDict = GetTableDef(conn);
-            if (tableDict == null)
+            List<TableDef> tableList = GetTableDef(conn);
+            if (tableList == null)
             {
                 availableMsg.AppendFormat("Failed{0}",Environment.NewLine);
                 RaiseMessageEvent();
@@ -49,31 +49,30 @@ namespace ConvertToUnicodeDB
             // ToUnicodeDB2 needs every existing table name so that its temporary copy of a table
             // gets a name no other table already uses.
             List<string> tableNameList = new List<string>();
-            foreach (TableDef item in tableDict)
+            foreach (TableDef item in tableList)
             {
                 tableNameList.Add(item.TABLE_NAME);
             }
             StringBuilder createField = new StringBuilder();
             StringBuilder updateField = new StringBuilder();
-            StringBuilder copyField = new StringBuilder();
             OdbcCommand cmd = null;
             availableMsg.AppendFormat("Enumerate tables to support unicode...{0}", Environment.NewLine);
             RaiseMessageEvent();
             this.curNum = 0;
             // Each table gets six progress steps, so curNum = i*6 + step. With 10 tables the bar
             // runs 0..60, and table 3 (i=2) moves through 13..18.
-            this.maxNum = tableDict.Count*6;            
+            this.maxNum = tableList.Count*6;            
             int completedTblCount = 0;
             int passedTblCount = 0;
             int failedTblCount = 0;
             int i = 0;
             // i is declared outside the loop because the summary below reads it after the loop
             // ends, both as the scanned count and to tell whether the loop was canceled.
-            for (i = 0; i < tableDict.Count; i++)
+            for (i = 0; i < tableList.Count; i++)
             {
                 if (canceled)
                     break;
-                TableDef tbl = tableDict[i];
+                TableDef tbl = tableList[i];
                 availableMsg.AppendFormat("\t [{0}]........", tbl.TABLE_NAME); RaiseMessageEvent();
                 Dictionary<string, ColumnDef> columnDict = GetColumnDef(conn, tbl);
                 curNum = i * 6+1;
@@ -102,7 +101,6 @@ namespace ConvertToUnicodeDB
                     cmd.Connection = conn;
                     cmd.Transaction = transaction;                                      
                     createField.Remove(0, createField.Length);
-                    copyField.Remove(0, copyField.Length);
                     updateField.Remove(0, updateField.Length);
                     /* obtain index list */
                     cmd.CommandText = string.Format("EXEC sp_helpindex '{0}'",tbl.TABLE_NAME);
@@ -241,7 +239,7 @@ namespace ConvertToUnicodeDB
                 // canceled is judged only from i.
                 canceled = false;
                 // If every table is processed, i equals Count, so only a break counts as a cancel.
-                if (i < tableDict.Count)
+                if (i < tableList.Count)
                 {
                     availableMsg.AppendFormat("{0}Conversion has been canceled",Environment.NewLine);
                 }
@@ -393,22 +391,21 @@ namespace ConvertToUnicodeDB
                     cmd.Transaction = transaction;
                     //2.1 check if a identity field exist in this table
                     string tmpIDCol = "";
-                    bool hasIdentityCol = true;
+                    bool addIdentityCol = true;
                     foreach (KeyValuePair<string, ColumnDef> field in columnList)
                     {
                         ColumnDef col = field.Value;
                         string s = col.TYPE_NAME.ToUpper();                        
                         // The check uses > 0, so a type name that starts with "IDENTITY" is not
-                        // matched. The flag is true when no identity column was found, and in that
-                        // case one is added.
+                        // matched. When no identity column is found, one is added.
                         if (s.IndexOf("IDENTITY") > 0)
                         {
                             tmpIDCol = field.Key;
-                            hasIdentityCol = false;
+                            addIdentityCol = false;
                             break;
                         }
                     }
-                    if (hasIdentityCol)
+                    if (addIdentityCol)
                     {
                         // An added IDENTITY column numbers the existing rows. It serves as the
                         // join key that matches each copied row to its source row.
@@ -450,7 +447,7 @@ namespace ConvertToUnicodeDB
                     //2.5 drop original table
                     cmd.CommandText = string.Format("DROP TABLE [{0}] ", tbl.TABLE_NAME);
                     cmd.ExecuteNonQuery();
-                    if (hasIdentityCol)
+                    if (addIdentityCol)
                     {
                         // The added key column is dropped only when it was added here. An existing
                         // identity column stays in the table.
